@@ -101,7 +101,7 @@ namespace Hugin
         private void OnDestroy()
         {
             // Removes only this plugin's patches, found by its Guid.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(Guid);
             if (_panelObject != null) Destroy(_panelObject);
         }
 
