@@ -11,7 +11,8 @@ using Xunit;
 
 namespace Hugin.Tests
 {
-    // A mod of the tests' own, started beside Hugin. Its patch on ZNetScene.Awake adds a prefab.
+    // A mod of the tests' own, started beside Hugin. Its patches on ZNetScene.Awake and
+    // ObjectDB.CopyOtherDB add a prefab and an item.
     [BepInPlugin("tests.mod", "Test Mod", "1.0.0")]
     public class TestMod : BaseUnityPlugin
     {
@@ -21,11 +22,16 @@ namespace Hugin.Tests
         {
             if (_patched) return;
             _patched = true;
-            new Harmony("tests.mod").Patch(AccessTools.Method(typeof(ZNetScene), "Awake"), postfix: new HarmonyMethod(typeof(TestMod), nameof(AddPrefab)));
+            var harmony = new Harmony("tests.mod");
+            harmony.Patch(AccessTools.Method(typeof(ZNetScene), "Awake"), postfix: new HarmonyMethod(typeof(TestMod), nameof(AddPrefab)));
+            harmony.Patch(AccessTools.Method(typeof(ObjectDB), "CopyOtherDB"), postfix: new HarmonyMethod(typeof(TestMod), nameof(AddItem)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AddPrefab(ZNetScene __instance) => __instance.m_prefabs.Add(Host.Prefab("ModThing"));
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void AddItem(ObjectDB __instance) => __instance.m_items.Add(Host.Prefab("ModItem"));
     }
 
     // A script of the test mod's.
@@ -75,7 +81,7 @@ namespace Hugin.Tests
         protected static string Look(GameObject go, bool more = false)
         {
             Host.LookAt(go);
-            Host.Frames();
+            Host.Frames(40);
             if (more) Input.Held.Add(KeyCode.LeftAlt);
             Host.Frames(2);
             Input.Held.Clear();

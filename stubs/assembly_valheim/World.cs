@@ -52,7 +52,10 @@ public static class ZDOVars
 
 public class ZNetView : MonoBehaviour
 {
-    private readonly ZDO m_zdo = new ZDO();
+    // Only a view in the world has data; a prefab, never awoken, has none.
+    private ZDO m_zdo;
+
+    private void Awake() { m_zdo = new ZDO(); }
 
     public ZDO GetZDO() => m_zdo;
     public bool IsValid() => m_zdo != null;
