@@ -41,11 +41,11 @@ namespace Hugin.Tests
 
             var panel = Ui.Skin.box;
             Assert.Equal("Hugin_woodpanel_trophys", panel.normal.background.name);
-            Assert.Equal(red, panel.normal.background.GetPixel(31, 31));
+            Assert.Equal(red, panel.normal.background.GetPixels()[32 * 32 - 1]);
             Assert.Equal((4, 2, 1, 3), (panel.border.left, panel.border.right, panel.border.top, panel.border.bottom));
             var slot = (Texture2D)GUI.Drawn.Find(d => d.texture != null && d.texture.width == 16).texture;
-            Assert.Equal(blue, slot.GetPixel(0, 0));
-            Assert.Equal(green, slot.GetPixel(8, 8));
+            Assert.Equal(blue, slot.GetPixels()[0]);
+            Assert.Equal(green, slot.GetPixels()[8 * 16 + 8]);
             Assert.Equal("Hugin_plain", GUI.Drawn.Find(d => d.text == "Alt").texture.name);
             Assert.Equal(new Rect(0.5f, 0f, 0.25f, 0.5f), GUI.Drawn.Find(d => d.texture == atlas).texCoords);
         }

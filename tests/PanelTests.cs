@@ -179,7 +179,7 @@ namespace Hugin.Tests
                 health.transform.parent = gui.transform;
                 ((RectTransform)health.transform).rect = new Rect(760f, 1010f, 400f, 20f);
                 huds.Clear();
-                huds[boss] = new EnemyHud.HudData { m_character = boss, m_gui = gui };
+                huds[boss] = new EnemyHud.HudData { m_gui = gui };
                 return boss;
             }
 

@@ -116,11 +116,8 @@ namespace BepInEx.Configuration
         internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
             : base(file, section, key, description)
         {
-            DefaultValue = defaultValue;
             _value = Clamp(defaultValue);
         }
-
-        public T DefaultValue { get; }
 
         public T Value
         {

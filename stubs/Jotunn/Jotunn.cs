@@ -27,7 +27,7 @@ namespace Jotunn.Managers
         {
             var caller = Assembly.GetCallingAssembly().Location;
             var mod = Chainloader.PluginInfos.Values.FirstOrDefault(p => string.Equals(p.Location, caller, StringComparison.OrdinalIgnoreCase));
-            Utils.ModQuery.Prefabs[prefab.name] = new Utils.ModPrefab { Prefab = prefab, SourceMod = mod?.Metadata };
+            Utils.ModQuery.Prefabs[prefab.name] = new Utils.ModPrefab { SourceMod = mod?.Metadata };
         }
     }
 }
@@ -36,13 +36,11 @@ namespace Jotunn.Utils
 {
     public interface IModPrefab
     {
-        GameObject Prefab { get; }
         BepInPlugin SourceMod { get; }
     }
 
     internal class ModPrefab : IModPrefab
     {
-        public GameObject Prefab { get; set; }
         public BepInPlugin SourceMod { get; set; }
     }
 

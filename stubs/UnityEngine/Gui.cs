@@ -19,7 +19,6 @@ namespace UnityEngine
 
     public class GUIStyleState
     {
-        public Color textColor { get; set; } = Color.white;
         public Texture2D background { get; set; }
     }
 
@@ -29,7 +28,7 @@ namespace UnityEngine
 
         public GUIStyle(GUIStyle other)
         {
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+            normal = new GUIStyleState { background = other.normal.background };
             border = other.border;
             fontSize = other.fontSize;
             fontStyle = other.fontStyle;
@@ -57,7 +56,6 @@ namespace UnityEngine
     public class GUISkin : Object
     {
         public GUIStyle box { get; set; } = new GUIStyle();
-        public GUIStyle label { get; set; } = new GUIStyle();
     }
 
     public static class GUI
@@ -70,7 +68,6 @@ namespace UnityEngine
             public Texture texture;
             public GUIStyle style;
             public Color color;
-            public override string ToString() => text ?? texture?.name;
         }
 
         public static readonly List<Drawing> Drawn = new List<Drawing>();

@@ -53,7 +53,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum EventType { Layout = 8, Repaint = 7 }
+    public enum EventType { Repaint = 7 }
 
     public class Event
     {
@@ -63,10 +63,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        None = 0, Insert = 277,
         RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
     }
 }

@@ -36,7 +36,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => _id;
-        public override string ToString() => name;
     }
 
     public sealed class GameObject : Object

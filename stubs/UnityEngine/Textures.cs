@@ -46,7 +46,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : base(width, height) { }
 
         public Color[] GetPixels() => (Color[])pixels.Clone();
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, pixels.Length);
         public void Apply() { }
 

@@ -4,9 +4,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class Character : MonoBehaviour, Hoverable
+public class Character : MonoBehaviour
 {
-    public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, Boss }
+    public enum Faction { Players, ForestMonsters }
 
     public string m_name = "";
     public bool m_boss;
@@ -22,7 +22,6 @@ public class Character : MonoBehaviour, Hoverable
     public bool IsBoss() => m_boss;
     public bool IsTamed() => this.Zdo().GetBool(ZDOVars.s_tamed);
     public BaseAI GetBaseAI() => GetComponent<BaseAI>();
-    public string GetHoverName() => m_name;
 }
 
 public class Humanoid : Character { }

@@ -4,15 +4,13 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class ItemDrop : MonoBehaviour, Hoverable
+public class ItemDrop : MonoBehaviour
 {
     public ItemData m_itemData = new ItemData();
 
-    public string GetHoverName() => m_itemData.m_shared.m_name;
-
     public class ItemData
     {
-        public enum ItemType { None, Material, Consumable, OneHandedWeapon, TwoHandedWeapon, Tool, Trophie, Misc }
+        public enum ItemType { None, Material, OneHandedWeapon, Tool, Trophie }
 
         public SharedData m_shared = new SharedData();
         public int m_stack = 1;
@@ -81,6 +79,6 @@ public class HitData
 
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_chop, m_pickaxe;
+        public float m_chop, m_pickaxe;
     }
 }

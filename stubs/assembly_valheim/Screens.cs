@@ -73,7 +73,6 @@ public class EnemyHud : MonoBehaviour
     // One creature's health display; m_gui holds a "Health" RectTransform under a Canvas.
     public class HudData
     {
-        public Character m_character;
         public GameObject m_gui;
     }
 

@@ -118,7 +118,7 @@ public class FejdStartup : MonoBehaviour
     public void Awake() { }
 }
 
-public enum GlobalKeys { PassiveMobs, NoBuildCost, PlayerDamage }
+public enum GlobalKeys { PassiveMobs }
 
 public class ZoneSystem : MonoBehaviour
 {
