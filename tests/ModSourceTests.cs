@@ -49,7 +49,7 @@ namespace Hugin.Tests
             Assert.Equal("Test Mod", ModSource.Of("Scripted", Thing("Scripted", typeof(ModScript))));
             Assert.Null(ModSource.Of("Stray", Thing("Stray")));
             ZNetScene.instance.m_prefabs.Add(Host.Prefab("Late"));
-            Assert.Equal("a mod", ModSource.Of("Late", Thing("Late")));
+            Assert.EndsWith("<color=#8ab4f8>Added by a mod</color>", Look(Host.Spawn("Late", new Vector3(2f, 1.6f, 3f))));
 
             var snapshot = Traverse.Create(typeof(ModSource)).Field("_snapshotTaken");
             snapshot.SetValue(false);
