@@ -19,8 +19,7 @@ namespace Hugin.Tests
             c.m_health = 20f;
             c.m_damageModifiers.m_fire = HitData.DamageModifier.VeryWeak;
             c.m_damageModifiers.m_frost = HitData.DamageModifier.Immune;
-            foreach (var (key, value) in new (int, object)[] { (ZDOVars.s_health, 9.5f), (ZDOVars.s_level, 2), (ZDOVars.s_tameness, 40), (ZDOVars.s_hungry, true), (ZDOVars.s_alert, true) })
-                go.Zdo().Set(key, value);
+            Set(go, (ZDOVars.s_health, 9.5f), (ZDOVars.s_level, 2), (ZDOVars.s_tameness, 40), (ZDOVars.s_hungry, true), (ZDOVars.s_alert, true));
             go.GetComponent<CharacterDrop>().m_drops.AddRange(new[] { Host.Items.m_items[0], trophy }.Select(p => new CharacterDrop.Drop { m_prefab = p }));
 
             var text = Look(go);
@@ -56,14 +55,13 @@ namespace Hugin.Tests
             var tame = Say(g =>
             {
                 g.GetComponent<Character>().m_name = "Boar";
-                foreach (var (key, value) in new (int, object)[] { (ZDOVars.s_tamed, true), (ZDOVars.s_tamedName, "Snout"), (ZDOVars.s_haveSaddle, true),
-                    (ZDOVars.s_readyForProcreation, true), (ZDOVars.s_pregnant, ZNet.instance.GetTime().AddSeconds(-20).Ticks) })
-                    g.Zdo().Set(key, value);
+                Set(g, (ZDOVars.s_tamed, true), (ZDOVars.s_tamedName, "Snout"), (ZDOVars.s_haveSaddle, true),
+                    (ZDOVars.s_readyForProcreation, true), (ZDOVars.s_pregnant, ZNet.instance.GetTime().AddSeconds(-20).Ticks));
             });
             Assert.Contains("<b>Snout <color=#b9ad98>(Boar)</color></b>", tame);
             Assert.Contains("<color=#9be07a>Tamed</color>, fed\nSaddled\nExpecting, due in 40 s", tame);
             Assert.DoesNotContain("Ready to breed", tame);
-            Assert.Contains("Ready to breed", Say(g => { g.Zdo().Set(ZDOVars.s_tamed, true); g.Zdo().Set(ZDOVars.s_readyForProcreation, true); }));
+            Assert.Contains("Ready to breed", Say(g => Set(g, (ZDOVars.s_tamed, true), (ZDOVars.s_readyForProcreation, true))));
 
             Plugin.ShowCreatures.Value = false;
             Assert.DoesNotContain("Can be tamed", Say(_ => { }));

@@ -98,6 +98,12 @@ namespace Hugin.Tests
             return text;
         }
 
+        // Sets values in the thing's network data.
+        protected static void Set(GameObject go, params (int key, object value)[] values)
+        {
+            foreach (var (key, value) in values) go.Zdo().Set(key, value);
+        }
+
         protected static GUI.Drawing Background => GUI.Drawn.FirstOrDefault(d => d.style == Ui.Skin.box);
 
         public void Dispose()

@@ -7,11 +7,6 @@ namespace Hugin.Tests
 {
     public class PieceTests : HostTest
     {
-        private static void Set(GameObject go, params (int key, object value)[] values)
-        {
-            foreach (var (key, value) in values) go.Zdo().Set(key, value);
-        }
-
         private static Type[] Of(params Type[] types) => types;
 
         [Fact]

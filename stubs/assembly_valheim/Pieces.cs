@@ -26,8 +26,7 @@ public class Plant : MonoBehaviour
     public float m_growTime = 3000f;
     private Status m_status;
 
-    private double TimeSincePlanted() =>
-        ZNet.instance == null ? 0d : (ZNet.instance.GetTime() - new DateTime(this.Zdo().GetLong(ZDOVars.s_plantTime, ZNet.instance.GetTime().Ticks))).TotalSeconds;
+    private double TimeSincePlanted() => this.SecondsSince(ZDOVars.s_plantTime);
 
     private float GetGrowTime() => m_growTime;
 }
@@ -99,8 +98,7 @@ public class Fermenter : MonoBehaviour
     private Status GetStatus() => (Status)this.Zdo().GetInt(ZDOVars.s_status);
     private string GetContentName() => this.Zdo().GetString(ZDOVars.s_content);
 
-    private double GetFermentationTime() =>
-        ZNet.instance == null ? 0d : (ZNet.instance.GetTime() - new DateTime(this.Zdo().GetLong(ZDOVars.s_startTime, ZNet.instance.GetTime().Ticks))).TotalSeconds;
+    private double GetFermentationTime() => this.SecondsSince(ZDOVars.s_startTime);
 }
 
 public class Beehive : MonoBehaviour

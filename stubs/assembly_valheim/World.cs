@@ -65,6 +65,10 @@ internal static class Net
 {
     // The component's network data; an empty one where the object has no network view.
     internal static ZDO Zdo(this Component c) => c.GetComponent<ZNetView>()?.GetZDO() ?? ZDO.None;
+
+    // Seconds of game time since the moment (in ticks) kept under the key; none kept means now.
+    internal static double SecondsSince(this Component c, int key) =>
+        ZNet.instance == null ? 0d : (ZNet.instance.GetTime() - new DateTime(c.Zdo().GetLong(key, ZNet.instance.GetTime().Ticks))).TotalSeconds;
 }
 
 public class ZNet : MonoBehaviour
