@@ -1,7 +1,6 @@
 // Stand-in for the game's building pieces and world objects (Valheim's assembly_valheim): plants,
 // pickables, fires, containers, stations, trees and rocks. State comes from the object's ZDO or its
 // fields, as the host set them; the private members keep the names the plug-in reaches by reflection.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
