@@ -272,7 +272,7 @@ namespace Hugin
 				info.Lines.Add("Nothing cooking");
 				return;
 			}
-			bool fueled  = station.m_useFuel && Call<float>(station, "GetFuel") > 0f && (station.m_useFueldWhileEmpty || Call<bool>(station, "HaveUncookedItem"));
+			bool fueled  = station.m_useFuel && Call<float>(station, "GetFuel") > 0f;
 			bool working = (station.m_requireFire && Call<bool>(station, "IsFireLit")) || fueled;
 			// With only burnt items left, no stopped line is shown.
 			if (!working && cooking + done > 0) {

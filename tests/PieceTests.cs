@@ -75,6 +75,13 @@ namespace Hugin.Tests
                 Case("spit", spit, g => Spit(g, true, (10f, CookingStation.Status.NotDone), (30f, CookingStation.Status.Done), (60f, CookingStation.Status.Burnt))));
             Assert.Contains("<color=#ff6f55>Stopped: no fire under it</color>\n1 cooking", Case("spit", spit, g => Spit(g, false, (10f, CookingStation.Status.NotDone))));
             Assert.Contains("Nothing cooking", Case("spit", spit, g => Spit(g, true)));
+            // An oven with fuel left keeps its done items cooking toward burnt.
+            Assert.Contains("<color=#9be07a>1 done</color><color=#f0b04a>, burns in 20 s</color>", Case("spit", spit, g =>
+            {
+                Spit(g, false, (30f, CookingStation.Status.Done));
+                g.GetComponent<CookingStation>().m_useFuel = true;
+                Set(g, (ZDOVars.s_fuel, 5f));
+            }));
         }
 
         [Fact]

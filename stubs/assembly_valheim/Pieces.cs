@@ -115,7 +115,6 @@ public class CookingStation : MonoBehaviour
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
     public bool m_canOvercookItems = true;
     public bool m_useFuel;
-    public bool m_useFueldWhileEmpty;
     public bool m_requireFire = true;
 
     public class ItemConversion
@@ -141,16 +140,6 @@ public class CookingStation : MonoBehaviour
 
     private float GetFuel() => this.Zdo().GetFloat(ZDOVars.s_fuel);
     private bool IsFireLit() => this.Zdo().GetBool(ZDOVars.s_fireLit);
-
-    private bool HaveUncookedItem()
-    {
-        for (var i = 0; i < m_slots.Length; i++)
-        {
-            GetSlot(i, out _, out _, out var status, out var hasItem);
-            if (hasItem && status == Status.NotDone) return true;
-        }
-        return false;
-    }
 }
 
 public class PrivateArea : MonoBehaviour
